@@ -55,7 +55,10 @@ namespace hs_client_quad_ajax
                     case "RECONNECT":
                         try
                         {
-                            reConnectWebBrowser();
+                            // Rebuilt here, not through reConnectWebBrowser, which only logs
+                            // its errors, so that a failure reaches the catch below.
+                            stopWebBrowser();
+                            runWebBrowser(host);
                             hs_client_framework.CQuadEnvironment._item.sendBroadcast("1-100", "0-9: reconnected");
                         }
                         catch
@@ -264,7 +267,7 @@ namespace hs_client_quad_ajax
 
         /// <summary>
         /// Detach the browser from the host before disposing it, so the host never holds a disposed
-        /// control. If the browser does not exist yet, this throws, and reConnectWebBrowser logs
+        /// control. If the browser does not exist yet, this throws, and the caller logs or reports
         /// the error.
         /// </summary>
         private void stopWebBrowser()
@@ -298,9 +301,8 @@ namespace hs_client_quad_ajax
         }
 
         /// <summary>
-        /// Rebuilds the browser from scratch. Called by the timer and by the "0-9"/"RECONNECT"
-        /// broadcast. Errors are logged here, so the broadcast handler reports "reconnected" even
-        /// when the rebuild failed.
+        /// Rebuilds the browser from scratch. Called by the timer, whose rebuild runs on the
+        /// dispatcher thread, so errors are logged here and not thrown.
         /// </summary>
         private void reConnectWebBrowser()
         {
