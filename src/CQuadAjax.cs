@@ -118,7 +118,7 @@ namespace hs_client_quad_ajax
                                     // to its default.
                                     int mytmp = 0;
                                     int.TryParse(r.GetAttribute("left"), out mytmp);
-                                    myDispaly_Left = mytmp;
+                                    myDisplay_Left = mytmp;
                                     int.TryParse(r.GetAttribute("top"), out mytmp);
                                     myDisplay_Top = mytmp;
                                     int.TryParse(r.GetAttribute("height"), out mytmp);
@@ -204,7 +204,7 @@ namespace hs_client_quad_ajax
 
         private int myReconnectInterval = 720;
 
-        private int myDispaly_Left;
+        private int myDisplay_Left;
         private int myDisplay_Top = 40;
         private int myDisplay_Width = 507;
         private int myDisplay_Height = 273;
@@ -333,7 +333,7 @@ namespace hs_client_quad_ajax
                 myDisplay = _display;
                 myBrowserCanvas = new Canvas();
                 myBrowserCanvas.SetValue(Canvas.TopProperty, (double)myDisplay_Top);
-                myBrowserCanvas.SetValue(Canvas.LeftProperty, (double)myDispaly_Left);
+                myBrowserCanvas.SetValue(Canvas.LeftProperty, (double)myDisplay_Left);
                 myBrowserCanvas.SetValue(Canvas.WidthProperty, (double)myDisplay_Width);
                 myBrowserCanvas.SetValue(Canvas.HeightProperty, (double)myDisplay_Height);
                 myDisplay.Children.Add(myBrowserCanvas);
