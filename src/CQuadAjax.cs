@@ -438,7 +438,7 @@ namespace hs_client_quad_ajax
         private void onReconnectTimer(object source, ElapsedEventArgs e)
         {
             hs_client_framework.CQuadEnvironment._item.mainCanvas.Dispatcher.Invoke(DispatcherPriority.Normal, 
-                (Delegate)new dlgOnReconnect(reConnectWebBrowser));
+                new dlgOnReconnect(reConnectWebBrowser));
         }
     }
 }
