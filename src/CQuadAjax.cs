@@ -164,10 +164,6 @@ namespace hs_client_quad_ajax
                                         int mytmp = 0;
                                         int.TryParse(r.GetAttribute("scrollbars"), out mytmp);
                                         scrollbars = (mytmp == 0) ? false : true;
-                                        // Reset to 0 so a failed parse of "refreshonshow" cannot
-                                        // inherit the scrollbars value. TryParse already writes 0
-                                        // on failure, so this only makes the intent explicit.
-                                        mytmp = 0;
                                         int.TryParse(r.GetAttribute("refreshonshow"), out mytmp);
                                         refreshOnShow = (mytmp == 0) ? false : true;
 
